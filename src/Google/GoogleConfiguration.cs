@@ -1,0 +1,7 @@
+namespace BrisaTec.Sys.Io.Cloud.Google
+{
+    public class GoogleConfiguration
+    {
+        public GoogleConfiguration() { }
+    }
+}
