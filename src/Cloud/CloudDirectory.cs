@@ -29,14 +29,13 @@ namespace BrisaTec.Sys.Io.Cloud.Cloud
 
         /// <summary>
         /// Only S3 paths have a region here; every other path, including Azure and Google ones,
-        /// returns null. The parse error code is not checked before the bucket is used.
+        /// returns null. S3Directory.GetRegion parses the bucket from the path itself.
         /// </summary>
         public string GetRegion(string path)
         {
             if (S3Util.IsS3(path))
             {
-                S3Util.ParseKey(path, out var errorCode, out var bucket, out var key);
-                return _s3Directory.GetRegion(bucket);
+                return _s3Directory.GetRegion(path);
             }
             return null;
         }

@@ -9,7 +9,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using BrisaTec.Sys.Util;
 
 namespace BrisaTec.Sys.Io.Cloud.Cloud
 {

@@ -5,7 +5,6 @@ using BrisaTec.Sys.Io.Cloud.Win;
 
 
 using System.IO;
-using BrisaTec.Sys.Util;
 
 namespace BrisaTec.Sys.Io.Cloud.Cloud
 {

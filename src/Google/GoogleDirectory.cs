@@ -45,8 +45,8 @@ namespace BrisaTec.Sys.Io.Cloud.Google
             string[] sourceFileNames = GetFiles(sourcePath, "*", SearchOption.AllDirectories);
             foreach (string sourceFileName in sourceFileNames)
             {
-                // temporarily replace / with \\ so as not to mess with Download checks
-                string fileName = sourceFileName.ReplaceFirstOccurrence(sourcePath, destPath).Replace("/", "\\");
+                // use the platform's separator so that Download finds the file's local folder
+                string fileName = sourceFileName.ReplaceFirstOccurrence(sourcePath, destPath).Replace("/", System.IO.Path.DirectorySeparatorChar.ToString());
                 GoogleFile.Download(sourceFileName, fileName, true, _log, _defaultBucket, _client);
             }
         }

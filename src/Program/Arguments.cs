@@ -22,9 +22,9 @@ internal class Arguments
     }
 
     /// <summary>
-    /// Options are parsed only when the first argument is a command other than Help and the second
-    /// is a valid subcommand; otherwise Command stays Help and every other property keeps its
-    /// default.
+    /// Options are parsed only when the first argument is File or Directory and the second is a
+    /// valid subcommand. Version needs nothing more; otherwise Command stays Help and every other
+    /// property keeps its default.
     /// </summary>
     public Arguments(string[] args)
     {
@@ -86,6 +86,12 @@ internal class Arguments
         {
             return;
         }
+        // Version takes no subcommand
+        if (command == Command.Version)
+        {
+            Command = command;
+            return;
+        }
         // Assuing file and directory functions
         // We also have Subcommand
         if (!Enum.TryParse(args.Skip(1).FirstOrDefault(), true, out Subcommand subcommand))
@@ -102,8 +108,8 @@ internal class Arguments
         // Runs and Recursive share the short name "R", so a single "-R" reaches both lookups.
         var runs = argumentParser.Parse(false, "Runs", "R");
         var sizes = argumentParser.Parse(false, "Sizes", "Z");
-        // Size is "ZE" rather than "Z" because "Z" already belongs to Sizes.
-        var size = argumentParser.Parse(false, "Size", "ZE");
+        // Help documents Size as FileSize; its short name is "ZE" because "Z" already belongs to Sizes.
+        var size = argumentParser.Parse(false, "FileSize", "Size", "ZE");
         var source = argumentParser.Parse(false, "Source", "S");
         var destination = argumentParser.Parse(false, "Destination", "D");
         var overwrite = argumentParser.Parse(true, "Overwrite", "O");

@@ -100,7 +100,7 @@ namespace BrisaTec.Sys.Io.Cloud.Program
             writer.WriteLine("File Subcommands:");
             writer.WriteLine("   File Copy");
             writer.WriteLine("      Copy a cloud file to another cloud location (intra cloud not supported)");
-            writer.WriteLine("      Usage: garretec-cloud-io File Move /Source <cloudfile1> /Destination <cloudfile2> [/Overwrite]");
+            writer.WriteLine("      Usage: garretec-cloud-io File Copy /Source <cloudfile1> /Destination <cloudfile2> [/Overwrite]");
             writer.WriteLine("   File Download");
             writer.WriteLine("      Download a cloud file");
             writer.WriteLine("      Usage: garretec-cloud-io File Download /Source <cloudfile> /Destination <localfile> [/Overwrite]");
