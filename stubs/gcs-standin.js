@@ -10,9 +10,8 @@
 //     HTTPS_PROXY=http://127.0.0.1:PORT SSL_CERT_FILE=DIR/gcs-cert.pem); the tunnel
 //     is terminated here with a self-signed certificate for storage.googleapis.com.
 //   * POST /token — OAuth2 token endpoint for the service-account JSON it writes.
-//   * the JSON API subset used by Google.Cloud.Storage.V1: resumable and multipart
-//     uploads, object get/download (with Range)/list/delete/patch, rewrite and copy,
-//     bucket list/get/insert/delete.
+//   * the JSON API subset that the program's Google.Cloud.Storage.V1 calls use:
+//     resumable uploads, object get/download/list/delete, rewrite, bucket list.
 // At start-up it writes DIR/gcs-cert.pem, DIR/gcs-key.pem and DIR/gcs-cred.json,
 // then prints "ready" on stdout.
 'use strict';
@@ -126,38 +125,16 @@ function readBody(req) {
   });
 }
 
-// Splits a multipart/related body into its parts' bodies (headers dropped).
-function multipartParts(buf, contentType) {
-  const m = /boundary="?([^";]+)"?/i.exec(contentType || '');
-  if (!m) return [];
-  const delim = Buffer.from(`--${m[1]}`), parts = [];
-  let pos = buf.indexOf(delim);
-  while (pos >= 0) {
-    const start = pos + delim.length;
-    if (buf.slice(start, start + 2).toString() === '--') break;
-    const next = buf.indexOf(delim, start);
-    if (next < 0) break;
-    const part = buf.slice(start, next), headerEnd = part.indexOf('\r\n\r\n');
-    parts.push(part.slice(headerEnd + 4, part.length - 2)); // strip the CRLF before the delimiter
-    pos = next;
-  }
-  return parts;
-}
-
 // ---- storage JSON API ------------------------------------------------------------
 const SEG = '([^/]+)';
 const routes = [
   ['POST', `^/upload/storage/v1/b/${SEG}/o$`, startUpload],
   ['PUT', `^/upload/storage/v1/b/${SEG}/o$`, uploadChunk],
   ['GET', '^/storage/v1/b$', (c) => send(c.res, 200, listBuckets(c.q))],
-  ['POST', '^/storage/v1/b$', insertBucket],
-  ['GET', `^/storage/v1/b/${SEG}$`, ({ res }, b) => (buckets.has(b) ? send(res, 200, buckets.get(b).meta) : noBucket(res))],
-  ['DELETE', `^/storage/v1/b/${SEG}$`, deleteBucket],
   ['GET', `^/storage/v1/b/${SEG}/o$`, listObjects],
   ['GET', `^/storage/v1/b/${SEG}/o/${SEG}$`, getObject],
-  ['PATCH', `^/storage/v1/b/${SEG}/o/${SEG}$`, patchObject],
   ['DELETE', `^/storage/v1/b/${SEG}/o/${SEG}$`, deleteObject],
-  ['POST', `^/storage/v1/b/${SEG}/o/${SEG}/(rewriteTo|copyTo)/b/${SEG}/o/${SEG}$`, copyObject],
+  ['POST', `^/storage/v1/b/${SEG}/o/${SEG}/rewriteTo/b/${SEG}/o/${SEG}$`, copyObject],
 ].map(([method, re, fn]) => ({ method, re: new RegExp(re), fn }));
 
 async function storage(req, res) {
@@ -175,18 +152,7 @@ async function storage(req, res) {
 
 function startUpload({ req, res, q, body }, bucket) {
   if (!buckets.has(bucket)) return noBucket(res);
-  const type = q.get('uploadType');
-  if (type === 'multipart') {
-    const [metaPart, data] = multipartParts(body, req.headers['content-type']);
-    const meta = jsonBody(metaPart || Buffer.alloc(0)), name = q.get('name') || meta.name;
-    if (!name || !data) return fail(res, 400, 'Malformed multipart upload.', 'invalid');
-    return send(res, 200, putObject(bucket, name, data, meta));
-  }
-  if (type === 'media') {
-    if (!q.get('name')) return fail(res, 400, 'Required parameter: name', 'required');
-    return send(res, 200, putObject(bucket, q.get('name'), body, { contentType: req.headers['content-type'] }));
-  }
-  if (type !== 'resumable') return fail(res, 400, `Unsupported uploadType: ${type}`, 'invalid');
+  if (q.get('uploadType') !== 'resumable') return fail(res, 400, 'Only resumable uploads are served.', 'invalid');
   const meta = jsonBody(body);
   meta.name = q.get('name') || meta.name;
   meta.contentType = meta.contentType || req.headers['x-upload-content-type'];
@@ -228,21 +194,6 @@ function listBuckets(q) {
   return items.length ? { kind: 'storage#buckets', items } : { kind: 'storage#buckets' };
 }
 
-function insertBucket({ res, body }) {
-  const { name } = jsonBody(body);
-  if (!name) return fail(res, 400, 'Required parameter: name', 'required');
-  if (buckets.has(name)) return fail(res, 409, 'Your previous request to create the named bucket succeeded and you already own it.', 'conflict');
-  makeBucket(name);
-  send(res, 200, buckets.get(name).meta);
-}
-
-function deleteBucket({ res }, b) {
-  if (!buckets.has(b)) return noBucket(res);
-  if (buckets.get(b).objects.size) return fail(res, 409, 'The bucket you tried to delete is not empty.', 'conflict');
-  buckets.delete(b);
-  send(res, 204, null);
-}
-
 function listObjects({ res, q }, b) {
   if (!buckets.has(b)) return noBucket(res);
   const prefix = q.get('prefix') || '', delim = q.get('delimiter') || '';
@@ -269,34 +220,13 @@ function listObjects({ res, q }, b) {
   send(res, 200, out);
 }
 
-function getObject({ req, res, q }, b, o) {
+function getObject({ res, q }, b, o) {
   if (!buckets.has(b)) return noBucket(res);
   const obj = buckets.get(b).objects.get(o);
   if (!obj) return noObject(res, b, o);
   if (q.get('alt') !== 'media') return send(res, 200, obj.meta);
-  const headers = { 'Content-Type': obj.meta.contentType, 'X-Goog-Hash': `crc32c=${obj.meta.crc32c},md5=${obj.meta.md5Hash}`,
-    'X-Goog-Generation': obj.meta.generation, 'X-Goog-Stored-Content-Length': obj.meta.size, 'Accept-Ranges': 'bytes' };
-  const range = /^bytes=(\d*)-(\d*)$/.exec(req.headers.range || '');
-  const len = obj.data.length;
-  if (!range || (range[1] === '' && range[2] === '')) return send(res, 200, obj.data, headers);
-  let start = range[1] === '' ? Math.max(0, len - Number(range[2])) : Number(range[1]);
-  let end = range[1] === '' || range[2] === '' ? len - 1 : Math.min(Number(range[2]), len - 1);
-  if (start === 0 && end >= len - 1) return send(res, 200, obj.data, headers);
-  if (start >= len) return send(res, 416, null, { 'Content-Range': `bytes */${len}` });
-  send(res, 206, obj.data.slice(start, end + 1), { ...headers, 'Content-Range': `bytes ${start}-${end}/${len}` });
-}
-
-function patchObject({ res, body }, b, o) {
-  if (!buckets.has(b)) return noBucket(res);
-  const obj = buckets.get(b).objects.get(o);
-  if (!obj) return noObject(res, b, o);
-  const patch = jsonBody(body);
-  for (const k of ['contentType', 'cacheControl', 'contentDisposition', 'contentEncoding', 'contentLanguage'])
-    if (k in patch) obj.meta[k] = patch[k];
-  if ('metadata' in patch) obj.meta.metadata = patch.metadata && { ...obj.meta.metadata, ...patch.metadata };
-  obj.meta.metageneration = String(Number(obj.meta.metageneration) + 1);
-  obj.meta.updated = new Date().toISOString();
-  send(res, 200, obj.meta);
+  send(res, 200, obj.data, { 'Content-Type': obj.meta.contentType,
+    'X-Goog-Hash': `crc32c=${obj.meta.crc32c},md5=${obj.meta.md5Hash}` });
 }
 
 function deleteObject({ res }, b, o) {
@@ -305,13 +235,12 @@ function deleteObject({ res }, b, o) {
   send(res, 204, null);
 }
 
-function copyObject({ res, body }, sb, so, verb, db, dobj) {
+function copyObject({ res, body }, sb, so, db, dobj) {
   if (!buckets.has(sb) || !buckets.has(db)) return noBucket(res);
   const src = buckets.get(sb).objects.get(so);
   if (!src) return noObject(res, sb, so);
   const given = jsonBody(body);
   const copy = putObject(db, dobj, src.data, Object.keys(given).length ? given : src.meta);
-  if (verb === 'copyTo') return send(res, 200, copy);
   send(res, 200, { kind: 'storage#rewriteResponse', totalBytesRewritten: copy.size, objectSize: copy.size, done: true, resource: copy });
 }
 
@@ -328,7 +257,7 @@ const server = http.createServer(guard(async (req, res) => {
     await readBody(req); // grant_type=jwt-bearer&assertion=...; any signed assertion is accepted
     return send(res, 200, { access_token: crypto.randomBytes(24).toString('base64url'), token_type: 'Bearer', expires_in: 3600 });
   }
-  return storage(req, res); // the storage API is served over plain HTTP too (handy for curl)
+  fail(res, 404, 'Only /token and CONNECT are served over plain HTTP.', 'notFound');
 }));
 server.on('connect', (req, socket, head) => {
   socket.write('HTTP/1.1 200 Connection Established\r\n\r\n');
