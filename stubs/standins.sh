@@ -73,7 +73,7 @@ ready azurite answers "http://127.0.0.1:$az_port/"
 ready gcs grep -qx ready "$tmp/gcs.log"
 
 export S3_SERVICE_URL="http://127.0.0.1:$s3_port" S3_ACCESS_KEY=test S3_SECRET_KEY=test
-for b in test-bucket readme-bucket; do
+for b in test-bucket readme-bucket root-bucket; do
   lcurl -f -o /dev/null -X PUT "$S3_SERVICE_URL/$b" || { echo "standins: cannot create S3 bucket $b" >&2; exit 1; }
 done
 

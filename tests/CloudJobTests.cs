@@ -181,6 +181,15 @@ public class CloudJobTests
     }
 
     [Fact]
+    public void S3RecursiveDeleteOfABucketRootWithoutFolders()
+    {
+        // root-bucket is this test's alone: deleting a bucket's root lists it without any folder.
+        using var cli = new Cli();
+        Assert.Equal(0, cli.On("S3", "File", "WriteText", "/File", "S3://root-bucket/a.txt", "/Contents", "a").Code);
+        Assert.Equal(0, cli.On("S3", "Directory", "Delete", "/Folder", "S3://root-bucket", "/Recursive").Code);
+    }
+
+    [Fact]
     public void MissingCredentialsAreAskedFor()
     {
         using var cli = new Cli();

@@ -678,6 +678,9 @@ public class S3Directory : IS3Directory
 
     internal void Initialize(IAmazonS3? client = null, IAmazonS3? clientPathStyle = null)
     {
+        // SDK v4 leaves an empty listing's collections null; the listings here expect empty ones.
+        Amazon.AWSConfigs.InitializeCollections = true;
+
         if (client != null || clientPathStyle != null)
         {
             _client = client;
