@@ -49,6 +49,9 @@ public class CloudJobTests
         Assert.Equal("kept", File.ReadAllText(cli.Local("down/up.txt")));
         Assert.Equal(0, cli.On(store, "File", "Download", "/Source", folder + "/copy.txt", "/Destination", cli.Local("down/up.txt"), "/Overwrite").Code);
         Assert.Equal("héllo", File.ReadAllText(cli.Local("down/up.txt")));
+        // A bare name is a file in the working folder.
+        Assert.Equal(0, cli.On(store, "File", "Download", "/Source", folder + "/copy.txt", "/Destination", "copy.txt").Code);
+        Assert.Equal("héllo", File.ReadAllText(cli.Local("copy.txt")));
 
         Assert.Equal(0, cli.On(store, "File", "Delete", "/File", folder + "/copy.txt").Code);
         Assert.Equal((0, "False"), Exists(cli, store, folder + "/copy.txt"));

@@ -637,8 +637,8 @@ namespace BrisaTec.Sys.Io.Cloud.Google
                 var directory = Path.GetDirectoryName(destFileName) ?? "";
 
                 // The local target folder is created first so that opening the FileStream does not
-                // fail on a missing directory.
-                if (!Directory.Exists(directory))
+                // fail on a missing directory. A bare file name has none: the working folder is used.
+                if (directory != "" && !Directory.Exists(directory))
                 {
                     Directory.CreateDirectory(directory);
                 }
