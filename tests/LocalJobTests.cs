@@ -111,8 +111,11 @@ public class LocalJobTests
         Assert.Equal(new[] { cli.Local("root/a.txt"), cli.Local("root/sub/deep/c.txt") },
             cli.Run("Directory", "GetFiles", "/Folder", root, "/SearchPattern", "*.txt", "/SearchOption", "AllDirectories").Lines);
 
-        Assert.Equal(0, cli.Run("Directory", "Download", "/Source", root, "/Destination", cli.Local("copy")).Code);
+        // A relative source whose name comes again inside it: only the leading one is replaced.
+        File.WriteAllText(cli.Local("root/sub/root.log"), "r");
+        Assert.Equal(0, cli.Run("Directory", "Download", "/Source", "root", "/Destination", "copy").Code);
         Assert.Equal("c", File.ReadAllText(cli.Local("copy/sub/deep/c.txt")));
+        Assert.Equal("r", File.ReadAllText(cli.Local("copy/sub/root.log")));
         Assert.True(Directory.Exists(cli.Local("copy/empty")));
 
         // Without /Recursive only an empty folder goes.

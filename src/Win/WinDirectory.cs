@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using BrisaTec.Sys.Io.Cloud.Framework;
 
 namespace BrisaTec.Sys.Io.Cloud.Win
 {
@@ -15,14 +16,13 @@ namespace BrisaTec.Sys.Io.Cloud.Win
             // Creating all subdirectories first keeps empty source folders in the copy.
             foreach (var dirPath in System.IO.Directory.GetDirectories(sourcePath, "*", SearchOption.AllDirectories))
             {
-                // Replace swaps every occurrence of sourcePath, not only the leading one, so a
-                // source path repeated inside a subpath is rewritten too.
-                System.IO.Directory.CreateDirectory(dirPath.Replace(sourcePath, destPath));
+                // Only the leading sourcePath is swapped, so the same text inside a subpath stays.
+                System.IO.Directory.CreateDirectory(dirPath.ReplaceFirstOccurrence(sourcePath, destPath));
             }
 
             foreach (var newPath in System.IO.Directory.GetFiles(sourcePath, "*", SearchOption.AllDirectories))
             {
-                var file = newPath.Replace(sourcePath, destPath);
+                var file = newPath.ReplaceFirstOccurrence(sourcePath, destPath);
                 var directoryOfFile = System.IO.Directory.GetParent(file).FullName;
 
                 if (!System.IO.Directory.Exists(directoryOfFile))
