@@ -50,6 +50,9 @@ public class ArgumentsTests
 
         // A third argument alone is taken as the file.
         Assert.Equal("a.txt", new Arguments(new[] { "File", "Exists", "a.txt" }).File);
+        // Not when it is an option: a file named in it, or a flag.
+        Assert.Equal("a.txt", new Arguments(new[] { "File", "Exists", "/File:a.txt" }).File);
+        Assert.Null(new Arguments(new[] { "File", "Exists", "-O" }).File);
     }
 
     [Fact]

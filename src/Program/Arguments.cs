@@ -137,8 +137,8 @@ internal class Arguments
         var transferSizes = argumentParser.Parse(false, "TransferSizes", "TS");
 
 
-        // blind vaiable, ignore it
-        if (args.Length == 3)
+        // blind vaiable, ignore it: a lone third argument is the file, unless it is an option
+        if (args.Length == 3 && file == null && overwrite == null && help == null && recursive == null)
         {
             file = args.Skip(2).FirstOrDefault();
         }
@@ -290,7 +290,7 @@ internal class Arguments
         {
             writer.WriteLine("path        : " + Path);
         }
-        if (!string.IsNullOrEmpty(Path))
+        if (Runs != 0)
         {
             writer.WriteLine($"runs        : {Runs}");
         }
@@ -349,8 +349,7 @@ internal class Arguments
         }
         if (!string.IsNullOrEmpty(S3SecretKey))
         {
-            // TakeLast on a string returns an IEnumerable<char>, so the concatenated text is that
-            // enumerable's ToString result, not the last five characters.
+            // TakeLast is StringExtensions.TakeLast here, so the last five characters are printed.
             writer.WriteLine("s3secretkey  : xxxxx" + S3SecretKey.TakeLast(5));
         }
         if (!string.IsNullOrEmpty(S3ServiceUrl))

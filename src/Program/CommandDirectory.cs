@@ -14,8 +14,7 @@ internal class CommandDirectory
     private readonly ILog _log;
 
     /// <summary>
-    /// This constructor leaves _log null, while Exists, GetInfo and GetRegion call _log.Debug
-    /// without a null check.
+    /// This constructor leaves _log null, so nothing is logged.
     /// </summary>
     public CommandDirectory()
     {
@@ -84,7 +83,7 @@ internal class CommandDirectory
             case Subcommand.Exists:
                 boolResult = _cloudFileSystem.Directory.Exists(arguments.Folder);
                 result = boolResult ? 1 : 0;
-                _log.Debug($"result: {boolResult}");
+                _log?.Debug($"result: {boolResult}");
                 Console.Write(boolResult);
                 break;
             case Subcommand.Delete:
@@ -106,15 +105,15 @@ internal class CommandDirectory
                 break;
             case Subcommand.GetInfo:
                 fsDirectoryInfoResult = _cloudFileSystem.Directory.GetInfo(arguments.Folder);
-                _log.Debug("result:");
-                _log.Debug(fsDirectoryInfoResult.CreationTimeUtc);
-                _log.Debug(fsDirectoryInfoResult.FullName);
+                _log?.Debug("result:");
+                _log?.Debug(fsDirectoryInfoResult.CreationTimeUtc);
+                _log?.Debug(fsDirectoryInfoResult.FullName);
                 Console.WriteLine(fsDirectoryInfoResult.CreationTimeUtc);
                 Console.WriteLine(fsDirectoryInfoResult.FullName);
                 break;
             case Subcommand.GetRegion:
                 strResult = _cloudFileSystem.Directory.GetRegion(arguments.Folder);
-                _log.Debug("result: " + strResult);
+                _log?.Debug("result: " + strResult);
                 Console.Write(strResult);
                 break;
             case Subcommand.GetBuckets:

@@ -116,19 +116,18 @@ internal class CommandFile
             case Subcommand.Exists:
                 boolResult = _cloudFileSystem.File.Exists(arguments.File);
                 result = boolResult ? 1 : 0;
-                _log.Debug($"result: {boolResult}");
+                _log?.Debug($"result: {boolResult}");
                 Console.Write(boolResult);
                 break;
             case Subcommand.Delete:
                 _cloudFileSystem.File.Delete(arguments.File);
-                // Without a log, this and the other _log.Debug calls are made on a null reference.
                 break;
             case Subcommand.GetInfo:
                 var info = _cloudFileSystem.File.GetInfo(arguments.File);
-                _log.Debug("result:");
-                _log.Debug(info.CreationTimeUtc);
-                _log.Debug(info.FullName);
-                _log.Debug(info.Length);
+                _log?.Debug("result:");
+                _log?.Debug(info.CreationTimeUtc);
+                _log?.Debug(info.FullName);
+                _log?.Debug(info.Length);
                 Console.WriteLine(info.CreationTimeUtc);
                 Console.WriteLine(info.FullName);
                 Console.Write(info.Length);
@@ -138,14 +137,14 @@ internal class CommandFile
                 // The bytes are printed as Base64 so binary content can pass through the console.
                 // For example, bytes 1,2,3 print as "AQID".
                 var base64String = Convert.ToBase64String(bytes);
-                _log.Debug("result: " + base64String);
+                _log?.Debug("result: " + base64String);
                 Console.Write(base64String);
                 break;
             case Subcommand.ReadText:
                 var text = arguments.Encoding == null
                     ? _cloudFileSystem.File.ReadAllText(arguments.File)
                     : _cloudFileSystem.File.ReadAllText(arguments.File, arguments.Encoding);
-                _log.Debug("result: " + text);
+                _log?.Debug("result: " + text);
                 Console.Write(text);
                 break;
             case Subcommand.WriteBytes:

@@ -84,18 +84,17 @@ internal static class Credential
                 AzureSasUri = arguments.AzSasUri
             };
 
-            // Concurrency and transfer sizes take effect only when an endpoint suffix is also
-            // given; otherwise null is passed and all four settings are ignored.
-            AzureConfiguration? azureConfiguration = null;
+            // Concurrency and transfer sizes take effect with or without an endpoint suffix; the
+            // suffix keeps its default unless given.
+            var azureConfiguration = new AzureConfiguration
+            {
+                MaximumConcurrency = arguments.AzMaximumConcurrency,
+                InitialTransferSizeMb = arguments.AzInitialTransferSizeMb,
+                MaximumTransferSizeMb = arguments.AzMaximumTransferSizeMb
+            };
             if (!string.IsNullOrEmpty(arguments.AzEndpointSuffix))
             {
-                azureConfiguration = new AzureConfiguration
-                {
-                    EndpointSuffix = arguments.AzEndpointSuffix,
-                    MaximumConcurrency = arguments.AzMaximumConcurrency,
-                    InitialTransferSizeMb = arguments.AzInitialTransferSizeMb,
-                    MaximumTransferSizeMb = arguments.AzMaximumTransferSizeMb
-                };
+                azureConfiguration.EndpointSuffix = arguments.AzEndpointSuffix;
             }
             variableFileSystem.AzureFileSystem.Credentials(azureCredential, azureConfiguration);
         }

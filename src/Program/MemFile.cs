@@ -10,16 +10,19 @@ internal static class MemFile
 {
     private static readonly string MemPathToken = "mem:";
 
-    public static void WriteAllTextTo(string path, string content)
+    /// <summary>
+    /// For a "mem:" path the caller owns the returned map, as with WriteAllText; otherwise null.
+    /// </summary>
+    public static MemoryMappedFile WriteAllTextTo(string path, string content)
     {
         if (!path.StartsWith(MemPathToken, StringComparison.OrdinalIgnoreCase))
         {
             File.WriteAllText(path, content);
-            return;
+            return null;
         }
 
         path = path.Substring(MemPathToken.Length);
-        WriteAllText(path, content);
+        return WriteAllText(path, content);
     }
 
     public static string ReadAllTextFrom(string path)
@@ -46,9 +49,8 @@ internal static class MemFile
             // create mutex and lock
             if (!Mutex.TryOpenExisting(name + "mutex", out mutex))
             {
-                // A newly created mutex is already owned by this thread, so WaitOne takes it a
-                // second time while ReleaseMutex runs only once.
-                mutex = new Mutex(true, name + "mutex", out _);
+                // Created unowned, so the WaitOne below takes it once and ReleaseMutex frees it.
+                mutex = new Mutex(false, name + "mutex", out _);
             }
             mutex.WaitOne();
 
@@ -62,6 +64,7 @@ internal static class MemFile
         finally
         {
             mutex?.ReleaseMutex();
+            mutex?.Dispose();
         }
     }
 
@@ -74,7 +77,7 @@ internal static class MemFile
             // create mutex and lock
             if (!Mutex.TryOpenExisting(name + "mutex", out mutex))
             {
-                mutex = new Mutex(true, name + "mutex", out _);
+                mutex = new Mutex(false, name + "mutex", out _);
             }
             mutex.WaitOne();
 
@@ -89,6 +92,7 @@ internal static class MemFile
         finally
         {
             mutex?.ReleaseMutex();
+            mutex?.Dispose();
         }
     }
 }
