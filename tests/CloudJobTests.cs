@@ -1,3 +1,6 @@
+using Amazon.S3;
+using Amazon.S3.Model;
+
 namespace BrisaTec.Sys.Io.Cloud.Tests;
 
 /// <summary>
@@ -190,6 +193,22 @@ public class CloudJobTests
         using var cli = new Cli();
         Assert.Equal(0, cli.On("S3", "File", "WriteText", "/File", "S3://root-bucket/a.txt", "/Contents", "a").Code);
         Assert.Equal(0, cli.On("S3", "Directory", "Delete", "/Folder", "S3://root-bucket", "/Recursive").Code);
+        Assert.Equal((0, "False"), Exists(cli, "S3", "S3://root-bucket/a.txt"));
+    }
+
+    [Fact]
+    public void S3ListingsGoPastTheFirstThousandKeys()
+    {
+        using var cli = new Cli();
+        var folder = Cli.CloudFolder("S3");
+        var keys = Cli.Credentials("S3");
+        using var client = new AmazonS3Client(keys[1], keys[3], new AmazonS3Config { ServiceURL = keys[5], ForcePathStyle = true });
+        Parallel.For(0, 1001, new ParallelOptions { MaxDegreeOfParallelism = 8 }, i => client.PutObjectAsync(
+            new PutObjectRequest { BucketName = "test-bucket", Key = $"{folder["S3://test-bucket/".Length..]}/{i}.txt", ContentBody = "" }).Wait());
+
+        Assert.Equal(1001, cli.On("S3", "Directory", "GetFiles", "/Folder", folder).Lines.Length);
+        Assert.Equal(0, cli.On("S3", "Directory", "Delete", "/Folder", folder, "/Recursive").Code);
+        Assert.Equal((0, "False"), LocalJobTests.Exists(cli, folder, Cli.Credentials("S3")));
     }
 
     [Fact]

@@ -49,5 +49,8 @@ public class LibraryTests
 
         var blank = new AmazonS3ClientProvider(new S3Credential { AccessKey = " ", SecretKey = "x" }, Configuration);
         Assert.IsType<NullAmazonS3Client>(blank.Create());
+        // Each provider keeps its own credential, and without a configuration takes the default one.
+        Assert.IsNotType<NullAmazonS3Client>(kernel.Get<AmazonS3Client>());
+        Assert.IsNotType<NullAmazonS3Client>(new AmazonS3ClientProvider(Credential).Create());
     }
 }

@@ -2,6 +2,7 @@ using System.Net.NetworkInformation;
 using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.Model;
+using BrisaTec.Sys.Io.Cloud.Cloud;
 using BrisaTec.Sys.Io.Cloud.Framework;
 using StringExtensions = BrisaTec.Sys.Io.Cloud.Framework.StringExtensions;
 
@@ -71,6 +72,7 @@ public class S3Directory : IS3Directory
         {
             response = _clientPathStyle.ListObjectsV2Async(request).GetAwaiter().GetResult();
         }
+        response = AllPages(request, response);
 
         if (response.S3Objects == null) return;
 
@@ -79,12 +81,12 @@ public class S3Directory : IS3Directory
             if (obj.Key.EndsWith("/"))
             {
                 var relativePath = obj.Key.Substring(prefix.Length);
-                Directory.CreateDirectory(Path.Combine(destPath, relativePath));
+                Directory.CreateDirectory(CloudUtil.InFolder(destPath, Path.Combine(destPath, relativePath)));
             }
             else
             {
                 var relativePath = obj.Key.Substring(prefix.Length);
-                var localFilePath = Path.Combine(destPath, relativePath);
+                var localFilePath = CloudUtil.InFolder(destPath, Path.Combine(destPath, relativePath));
                 var localDir = Path.GetDirectoryName(localFilePath);
                 if (!string.IsNullOrEmpty(localDir) && !Directory.Exists(localDir)) Directory.CreateDirectory(localDir);
 
@@ -173,10 +175,13 @@ public class S3Directory : IS3Directory
             {
                 recursiveResponse = _clientPathStyle.ListObjectsV2Async(recursiveRequest).GetAwaiter().GetResult();
             }
+            recursiveResponse = AllPages(recursiveRequest, recursiveResponse);
 
             foreach (var cp in recursiveResponse.CommonPrefixes)
                 if (!cp.Equals(bucket + ":\\"))
                     DeleteDirectory(bucket, cp, recursive);
+            // then the files at the root, which lie under no common prefix
+            DeleteDirectory(bucket, directoryPath, recursive);
         }
         else
         {
@@ -185,6 +190,31 @@ public class S3Directory : IS3Directory
 
             DeleteDirectory(bucket, directoryPath, recursive);
         }
+    }
+
+    /// <summary>
+    /// The listing with all its pages: S3 gives at most 1000 keys a request, and the rest to
+    /// further requests that carry the continuation token.
+    /// </summary>
+    private ListObjectsV2Response AllPages(ListObjectsV2Request request, ListObjectsV2Response response)
+    {
+        for (var page = response; page.IsTruncated == true;)
+        {
+            request.ContinuationToken = page.NextContinuationToken;
+            try
+            {
+                page = _client.ListObjectsV2Async(request).GetAwaiter().GetResult();
+            }
+            catch (AmazonS3Exception)
+            {
+                page = _clientPathStyle.ListObjectsV2Async(request).GetAwaiter().GetResult();
+            }
+
+            response.S3Objects.AddRange(page.S3Objects);
+            response.CommonPrefixes.AddRange(page.CommonPrefixes);
+        }
+
+        return response;
     }
 
     private void DeleteDirectory(string bucket, string prefix, bool recursive)
@@ -201,6 +231,7 @@ public class S3Directory : IS3Directory
         {
             response = _clientPathStyle.ListObjectsV2Async(request).GetAwaiter().GetResult();
         }
+        response = AllPages(request, response);
 
         if (!recursive && response.S3Objects.Count > 1)
             return;
@@ -360,6 +391,7 @@ public class S3Directory : IS3Directory
         {
             response = _clientPathStyle.ListObjectsV2Async(request).GetAwaiter().GetResult();
         }
+        response = AllPages(request, response);
 
         if (response.CommonPrefixes != null)
             foreach (var commonPrefix in response.CommonPrefixes)
@@ -385,6 +417,7 @@ public class S3Directory : IS3Directory
         {
             response = _clientPathStyle.ListObjectsV2Async(request).GetAwaiter().GetResult();
         }
+        response = AllPages(request, response);
 
         if (response.S3Objects == null) return new List<string>();
 
@@ -479,6 +512,7 @@ public class S3Directory : IS3Directory
         {
             response = _clientPathStyle.ListObjectsV2Async(request).GetAwaiter().GetResult();
         }
+        response = AllPages(request, response);
 
         if (response.S3Objects == null) return new List<string>();
 
@@ -514,6 +548,7 @@ public class S3Directory : IS3Directory
         {
             response = _clientPathStyle.ListObjectsV2Async(request).GetAwaiter().GetResult();
         }
+        response = AllPages(request, response);
 
         if (response.S3Objects == null) return new List<string>();
 
@@ -622,6 +657,7 @@ public class S3Directory : IS3Directory
         LogCreds();
 
         S3Util.ParseKey(path, out var root, out string bucket, out string dPath);
+        bucket = string.IsNullOrEmpty(bucket) ? _defaultBucket : bucket;
 
         GetBucketLocationResponse response;
         try
@@ -686,8 +722,8 @@ public class S3Directory : IS3Directory
             _client = client;
             _clientPathStyle = clientPathStyle;
             _defaultBucket = _credential.DefaultBucket;
-            _readWriteTimeout = new TimeSpan(0, 0, 0, _configuration.ReadWriteTimeoutMs);
-            _timeout = new TimeSpan(0, 0, 0, _configuration.TimeoutMs);
+            _readWriteTimeout = TimeSpan.FromMilliseconds(_configuration.ReadWriteTimeoutMs);
+            _timeout = TimeSpan.FromMilliseconds(_configuration.TimeoutMs);
             return;
         }
 
@@ -703,8 +739,8 @@ public class S3Directory : IS3Directory
         try
         {
             _defaultBucket = _credential.DefaultBucket;
-            _readWriteTimeout = new TimeSpan(0, 0, 0, _configuration.ReadWriteTimeoutMs);
-            _timeout = new TimeSpan(0, 0, 0, _configuration.TimeoutMs);
+            _readWriteTimeout = TimeSpan.FromMilliseconds(_configuration.ReadWriteTimeoutMs);
+            _timeout = TimeSpan.FromMilliseconds(_configuration.TimeoutMs);
             if (!string.IsNullOrEmpty(_credential.AccessKey))
             {
                 var conf = new AmazonS3Config

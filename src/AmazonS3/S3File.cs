@@ -446,6 +446,7 @@ namespace BrisaTec.Sys.Io.Cloud.AmazonS3
 
             // The whole object is buffered in memory, so its size is limited by the process
             // memory.
+            using (getObjectResponse)
             using (var memoryStream = new MemoryStream())
             {
                 getObjectResponse.ResponseStream.CopyTo(memoryStream);
@@ -633,11 +634,8 @@ namespace BrisaTec.Sys.Io.Cloud.AmazonS3
 
             try
             {
-                // This constructor overload takes days, hours, minutes and seconds. The
-                // millisecond settings are therefore read as seconds, so 30000 gives a little over
-                // eight hours.
-                _readWriteTimeout = new TimeSpan(0, 0, 0, _configuration.ReadWriteTimeoutMs);
-                _timeout = new TimeSpan(0, 0, 0, _configuration.TimeoutMs);
+                _readWriteTimeout = TimeSpan.FromMilliseconds(_configuration.ReadWriteTimeoutMs);
+                _timeout = TimeSpan.FromMilliseconds(_configuration.TimeoutMs);
 
                 // With no access key, the SDK's default credential chain and region resolution are
                 // used, and ServiceUrl is ignored.
@@ -693,8 +691,7 @@ namespace BrisaTec.Sys.Io.Cloud.AmazonS3
 
         internal void LogCreds()
         {
-            // TakeLast yields an IEnumerable<char>, so the concatenation logs its type name rather
-            // than the last five characters.
+            // TakeLast is StringExtensions.TakeLast here, so the last five characters are logged.
             _log?.Debug("AccessKey  : " + (string.IsNullOrEmpty(_credential.AccessKey) ? "<null>" : "xxxxx" + _credential.AccessKey.TakeLast(5)));
             _log?.Debug("SecretKey  : " + (string.IsNullOrEmpty(_credential.SecretKey) ? "<null>" : "xxxxx"));
             _log?.Debug("ServiceUrl : " + _configuration.ServiceUrl);

@@ -53,11 +53,11 @@ public class AzureDirectory : IAzureDirectory
             Directory.CreateDirectory(destPath);
 
         foreach (string sourceDirName in GetDirectories(sourcePath, "*", SearchOption.AllDirectories))
-            Directory.CreateDirectory(sourceDirName.ReplaceFirstOccurrence(sourcePath, destPath));
+            Directory.CreateDirectory(CloudUtil.InFolder(destPath, sourceDirName.ReplaceFirstOccurrence(sourcePath, destPath)));
 
         foreach (string sourceFileName in GetFiles(sourcePath, "*", SearchOption.AllDirectories))
         {
-            string fileName = sourceFileName.ReplaceFirstOccurrence(sourcePath, destPath);
+            string fileName = CloudUtil.InFolder(destPath, sourceFileName.ReplaceFirstOccurrence(sourcePath, destPath));
             AzureFile.Download(sourceFileName, fileName, true, _defaultContainer, _credential, _configuration);
         }
     }

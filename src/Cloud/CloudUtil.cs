@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -84,6 +85,19 @@ namespace BrisaTec.Sys.Io.Cloud.Cloud
 
             key = key.Replace('/', separator);
             return head.Length == 0 || key.Length == 0 ? head + key : head + separator + key;
+        }
+
+        /// <summary>
+        /// A download's local path for a cloud name, refused when ".." segments in the name lead
+        /// it out of the folder that the download writes to.
+        /// </summary>
+        internal static string InFolder(string folder, string path)
+        {
+            var separator = Path.DirectorySeparatorChar;
+            if (!(Path.GetFullPath(path).TrimEnd(separator) + separator).StartsWith(
+                    Path.GetFullPath(folder).TrimEnd(separator) + separator, StringComparison.Ordinal))
+                throw new IOException($"'{path}' lies outside '{folder}'");
+            return path;
         }
 
         /// <summary>

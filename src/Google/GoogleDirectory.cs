@@ -2,6 +2,7 @@ using Google;
 using Google.Apis.Auth.OAuth2;
 using Google.Cloud.Storage.V1;
 
+using BrisaTec.Sys.Io.Cloud.Cloud;
 using BrisaTec.Sys.Io.Cloud.Framework;
 
 using System;
@@ -36,7 +37,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
             string[] dirs = GetDirectories(sourcePath, "*", SearchOption.AllDirectories);
             foreach (string sourceDirName in dirs)
             {
-                string dirName = sourceDirName.ReplaceFirstOccurrence(sourcePath, destPath);
+                string dirName = CloudUtil.InFolder(destPath, sourceDirName.ReplaceFirstOccurrence(sourcePath, destPath));
 
                 if (!System.IO.Directory.Exists(dirName))
                     System.IO.Directory.CreateDirectory(dirName);
@@ -46,7 +47,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
             foreach (string sourceFileName in sourceFileNames)
             {
                 // use the platform's separator so that Download finds the file's local folder
-                string fileName = sourceFileName.ReplaceFirstOccurrence(sourcePath, destPath).Replace("/", System.IO.Path.DirectorySeparatorChar.ToString());
+                string fileName = CloudUtil.InFolder(destPath, sourceFileName.ReplaceFirstOccurrence(sourcePath, destPath).Replace("/", System.IO.Path.DirectorySeparatorChar.ToString()));
                 GoogleFile.Download(sourceFileName, fileName, true, _log, _defaultBucket, _client);
             }
         }

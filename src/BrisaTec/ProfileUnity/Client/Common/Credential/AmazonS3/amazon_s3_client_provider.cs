@@ -11,11 +11,10 @@ namespace BrisaTec.ProfileUnity.Client.Common.Credential.AmazonS3
     public class AmazonS3ClientProvider : Provider<AmazonS3Client>
     {
         /// <summary>
-        /// Both fields are static, so every instance shares the last credential and configuration
-        /// passed to any constructor, and Translate reads those shared values.
+        /// Each instance keeps the credential and configuration passed to its own constructor.
         /// </summary>
-        private static S3Credential _s3Credential;
-        private static S3Configuration _s3Configuration;
+        private readonly S3Credential _s3Credential;
+        private readonly S3Configuration _s3Configuration;
 
         /// <summary>Instantiate a new instance of <see cref="AmazonS3ClientProvider"/>.</summary>
         /// <param name="s3Credential">an instance of <see cref="S3Credential"/></param>
@@ -23,7 +22,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Credential.AmazonS3
         public AmazonS3ClientProvider(S3Credential s3Credential, S3Configuration s3Configuration = null)
         {
             _s3Credential = s3Credential;
-            _s3Configuration = s3Configuration;
+            _s3Configuration = s3Configuration ?? new S3Configuration();
         }
 
         /// <inheritdoc/>
@@ -36,8 +35,8 @@ namespace BrisaTec.ProfileUnity.Client.Common.Credential.AmazonS3
         /// <returns>an instance of <see cref="AmazonS3Client"/></returns>
         public AmazonS3Client Create()
         {
-            // Any failure while building the client, including a null configuration when valid
-            // keys are present, yields a NullAmazonS3Client instead of an exception.
+            // Any failure while building the client yields a NullAmazonS3Client instead of an
+            // exception.
             try
             {
                 return Translate();
@@ -50,7 +49,7 @@ namespace BrisaTec.ProfileUnity.Client.Common.Credential.AmazonS3
 
         /// <summary>Translate Amazon S3 credential into Amazon S3 Client.</summary>
         /// <returns>an instance of <see cref="AmazonS3Client"/></returns>
-        private static AmazonS3Client Translate()
+        private AmazonS3Client Translate()
         {
             // A client is built only when both keys are non-blank; otherwise the caller gets a
             // NullAmazonS3Client rather than null.
