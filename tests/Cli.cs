@@ -55,6 +55,8 @@ internal sealed class Cli : IDisposable
         // these two reach the program's process only.
         start.Environment["HTTPS_PROXY"] = Environment.GetEnvironmentVariable("GCS_PROXY") ?? "";
         start.Environment["SSL_CERT_FILE"] = Environment.GetEnvironmentVariable("GCS_CERT_FILE") ?? "";
+        // A time zone other than UTC, as on most users' machines: times the program prints stay UTC.
+        start.Environment["TZ"] = "Asia/Tokyo";
 
         using var process = Process.Start(start)!;
         process.StandardInput.Write(input ?? "");

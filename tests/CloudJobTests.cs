@@ -36,7 +36,7 @@ public class CloudJobTests
 
         var info = cli.On(store, "File", "GetInfo", "/File", text).Lines;
         Assert.Equal(new[] { text, "6" }, info.Skip(1));
-        Assert.True(DateTime.TryParse(info[0], out _));
+        Assert.True(DateTime.TryParse(info[0], out var created) && Math.Abs((DateTime.UtcNow - created).TotalMinutes) < 10);
 
         Assert.Equal(0, cli.On(store, "File", "Copy", "/Source", text, "/Destination", folder + "/copy.txt").Code);
         Assert.Equal("héllo", cli.On(store, "File", "ReadText", "/File", folder + "/copy.txt").Out);

@@ -368,8 +368,8 @@ public class AzureFile : IAzureFile
         // build thier file object..
         return new FsFileInfo
         {
-            CreationTimeUtc = props.CreatedOn.DateTime.ToUniversalTime(),
-            LastWriteTimeUtc = props.LastModified.DateTime.ToUniversalTime(),
+            CreationTimeUtc = props.CreatedOn.UtcDateTime,
+            LastWriteTimeUtc = props.LastModified.UtcDateTime,
             FullName = AzureUtil.WinPathToAzurePath(AzureUtil.ToWinRelativePath(blobClient.Name), fileName),
             Length = props.ContentLength
         };
@@ -799,10 +799,10 @@ public class AzureFile : IAzureFile
         // average.
         var optimumRes = result.FirstOrDefault(x => x.Average == optimumAverage)!;
         string success = optimumAverage <= singleAverage ? "faster" : "slower";
-        // With a best average of 80 ms and a default of 100 ms this prints 80.
+        // With a best average of 80 ms and a default of 100 ms this prints 20.
         double performance = optimumAverage <= singleAverage
-            ? optimumAverage / singleAverage * 100
-            : singleAverage / optimumAverage * 100;
+            ? (1 - optimumAverage / singleAverage) * 100
+            : (optimumAverage / singleAverage - 1) * 100;
         report.AppendLine($"tuned Concurrency: {optimumRes.Concurrency} TransferSize: {optimumRes.TransferSize}");
         report.AppendLine($"tuned settings are {performance}% {success} than default.");
         report.AppendLine("");
@@ -974,8 +974,8 @@ public class AzureFile : IAzureFile
         var optimumRes = result.FirstOrDefault(x => x.Average == optimumAverage)!;
         string success = optimumAverage <= singleAverage ? "faster" : "slower";
         double performance = optimumAverage <= singleAverage
-            ? optimumAverage / singleAverage * 100
-            : singleAverage / optimumAverage * 100;
+            ? (1 - optimumAverage / singleAverage) * 100
+            : (optimumAverage / singleAverage - 1) * 100;
         report.AppendLine($"tuned Concurrency: {optimumRes.Concurrency} TransferSize: {optimumRes.TransferSize}");
         report.AppendLine($"tuned settings are {performance}% {success} than default.");
         report.AppendLine("");
