@@ -169,21 +169,28 @@ public class CloudJobTests
         Assert.Contains("NotSupportedException", result.Error);
     }
 
-    [Fact]
-    public void S3CopyKeepsAnExistingTargetWithoutOverwrite()
+    [Theory]
+    [InlineData("S3")]
+    [InlineData("AZ")]
+    [InlineData("GS")]
+    public void CopyAndUploadKeepAnExistingTargetWithoutOverwrite(string store)
     {
         using var cli = new Cli();
-        var folder = Cli.CloudFolder("S3");
-        cli.On("S3", "File", "WriteText", "/File", folder + "/a.txt", "/Contents", "a");
-        cli.On("S3", "File", "WriteText", "/File", folder + "/b.txt", "/Contents", "b");
+        var folder = Cli.CloudFolder(store);
+        cli.On(store, "File", "WriteText", "/File", folder + "/a.txt", "/Contents", "a");
+        cli.On(store, "File", "WriteText", "/File", folder + "/b.txt", "/Contents", "b");
+        File.WriteAllText(cli.Local("up.txt"), "up");
 
-        var refused = cli.On("S3", "File", "Copy", "/Source", folder + "/a.txt", "/Destination", folder + "/b.txt");
+        var refused = cli.On(store, "File", "Copy", "/Source", folder + "/a.txt", "/Destination", folder + "/b.txt");
         Assert.Equal(-1, refused.Code);
         Assert.Contains("IOException: The destination file already exists", refused.Error);
-        Assert.Equal("b", cli.On("S3", "File", "ReadText", "/File", folder + "/b.txt").Out);
+        Assert.Equal(-1, cli.On(store, "File", "Upload", "/Source", cli.Local("up.txt"), "/Destination", folder + "/b.txt").Code);
+        Assert.Equal("b", cli.On(store, "File", "ReadText", "/File", folder + "/b.txt").Out);
 
-        Assert.Equal(0, cli.On("S3", "File", "Copy", "/Source", folder + "/a.txt", "/Destination", folder + "/b.txt", "/Overwrite").Code);
-        Assert.Equal("a", cli.On("S3", "File", "ReadText", "/File", folder + "/b.txt").Out);
+        Assert.Equal(0, cli.On(store, "File", "Copy", "/Source", folder + "/a.txt", "/Destination", folder + "/b.txt", "/Overwrite").Code);
+        Assert.Equal("a", cli.On(store, "File", "ReadText", "/File", folder + "/b.txt").Out);
+        Assert.Equal(0, cli.On(store, "File", "Upload", "/Source", cli.Local("up.txt"), "/Destination", folder + "/b.txt", "/Overwrite").Code);
+        Assert.Equal("up", cli.On(store, "File", "ReadText", "/File", folder + "/b.txt").Out);
     }
 
     [Fact]

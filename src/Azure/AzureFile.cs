@@ -75,6 +75,8 @@ public class AzureFile : IAzureFile
         var connectionString = AzureUtil.BuildConnectionString(_credential, _configuration);
         var source = new BlobContainerClient(connectionString, sourceContainer).GetBlobClient(sourceFileAzure);
         var dest = new BlobContainerClient(connectionString, destContainer).GetBlobClient(destFilelAzure);
+        if (!overwrite && dest.Exists().Value)
+            throw new IOException("The destination file already exists and overwrite is false.");
         // Only starts the copy on the service side and waits for that request to be accepted.
         dest.StartCopyFromUriAsync(source.Uri).Wait();
     }
@@ -169,6 +171,8 @@ public class AzureFile : IAzureFile
         container = string.IsNullOrEmpty(container) ? _defaultContainer : container;
         var blobClient = new BlobContainerClient(AzureUtil.BuildConnectionString(_credential, _configuration), container)
             .GetBlobClient(blobKey);
+        if (!overwrite && blobClient.Exists().Value)
+            throw new IOException("The destination file already exists and overwrite is false.");
 
         // run an async copy command on blobclients from the client..
         using var stream = new FileStream(sourceFileName, FileMode.Open, FileAccess.Read);

@@ -90,6 +90,9 @@ namespace BrisaTec.Sys.Io.Cloud.Google
 
                 destinationBucket = string.IsNullOrEmpty(destinationBucket) ? _defaultBucket : destinationBucket;
 
+                if (!overwrite && Exists(destFileName))
+                    throw new IOException("The destination file already exists and overwrite is false.");
+
                 try
                 {
                     _client.CopyObject(sourceBucket, sourceKey, destinationBucket, googleDestinationKey, null);
@@ -138,9 +141,12 @@ namespace BrisaTec.Sys.Io.Cloud.Google
 
                 destinationBucket = string.IsNullOrEmpty(destinationBucket) ? _defaultBucket : destinationBucket;
 
+                if (!overwrite && Exists(destFileName))
+                    throw new IOException("The destination file already exists and overwrite is false.");
+
                 // FileMode.Open requires the local source file to exist. A missing file throws
                 // here and is wrapped like any other failure.
-                using (var stream = new FileStream(sourceFileName, FileMode.Open))
+                using (var stream = new FileStream(sourceFileName, FileMode.Open, FileAccess.Read))
                 {
                     try
                     {
