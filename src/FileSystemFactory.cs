@@ -37,9 +37,9 @@ namespace BrisaTec.Sys.Io.Cloud
 
             // The four file systems are passed in a fixed order (S3, Azure, Google, local), which
             // must match the CloudFileSystem constructor.
-            var systemFileSystem = new CloudFileSystem(s3FileSystem, azureFileSystem, googleFileSystem, winFileSystem);
+            var cloudFileSystem = new CloudFileSystem(s3FileSystem, azureFileSystem, googleFileSystem, winFileSystem);
 
-            return systemFileSystem;
+            return cloudFileSystem;
         }
 
         /// <summary>

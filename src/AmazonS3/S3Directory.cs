@@ -136,7 +136,7 @@ public class S3Directory : IS3Directory
             if (result.HttpStatusCode != System.Net.HttpStatusCode.OK)
                 _clientPathStyle.PutObjectAsync(putRequest).GetAwaiter().GetResult();
         }
-        catch (AmazonS3Exception one) when (one.StatusCode != System.Net.HttpStatusCode.OK)
+        catch (AmazonS3Exception ex) when (ex.StatusCode != System.Net.HttpStatusCode.OK)
         {
             _clientPathStyle.PutObjectAsync(putRequest).GetAwaiter().GetResult();
         }
@@ -278,11 +278,11 @@ public class S3Directory : IS3Directory
                 var response = _client.ListBucketsAsync().GetAwaiter().GetResult();
                 return response.Buckets.Any(b => b.BucketName == bucket);
             }
-            catch (AmazonS3Exception one) when (one.StatusCode == System.Net.HttpStatusCode.Forbidden)
+            catch (AmazonS3Exception ex) when (ex.StatusCode == System.Net.HttpStatusCode.Forbidden)
             {
                 throw;
             }
-            catch (AmazonS3Exception one) when (one.StatusCode != System.Net.HttpStatusCode.OK)
+            catch (AmazonS3Exception ex) when (ex.StatusCode != System.Net.HttpStatusCode.OK)
             {
                 return DirectoryExistsPathStyle(bucket, prefix);
             }
@@ -295,11 +295,11 @@ public class S3Directory : IS3Directory
             var response = _client.ListObjectsV2Async(checkRequest).GetAwaiter().GetResult();
             return response.S3Objects?.Count > 0;
         }
-        catch (AmazonS3Exception one) when (one.StatusCode == System.Net.HttpStatusCode.Forbidden)
+        catch (AmazonS3Exception ex) when (ex.StatusCode == System.Net.HttpStatusCode.Forbidden)
         {
             throw;
         }
-        catch (AmazonS3Exception one) when (one.StatusCode != System.Net.HttpStatusCode.OK)
+        catch (AmazonS3Exception ex) when (ex.StatusCode != System.Net.HttpStatusCode.OK)
         {
             return DirectoryExistsPathStyle(bucket, prefix);
         }
@@ -656,7 +656,7 @@ public class S3Directory : IS3Directory
         S3Util.Log(_log, nameof(S3Directory) + "." + nameof(GetRegion), true, path);
         LogCreds();
 
-        S3Util.ParseKey(path, out var root, out string bucket, out string dPath);
+        S3Util.ParseKey(path, out _, out string bucket, out _);
         bucket = string.IsNullOrEmpty(bucket) ? _defaultBucket : bucket;
 
         GetBucketLocationResponse response;
@@ -664,7 +664,7 @@ public class S3Directory : IS3Directory
         {
             response = _client.GetBucketLocationAsync(bucket).GetAwaiter().GetResult();
         }
-        catch (AmazonS3Exception one) when (one.StatusCode != System.Net.HttpStatusCode.OK)
+        catch (AmazonS3Exception ex) when (ex.StatusCode != System.Net.HttpStatusCode.OK)
         {
             try
             {
@@ -696,7 +696,7 @@ public class S3Directory : IS3Directory
         {
             response = _client.ListBucketsAsync().GetAwaiter().GetResult();
         }
-        catch (AmazonS3Exception one) when (one.StatusCode != System.Net.HttpStatusCode.OK)
+        catch (AmazonS3Exception ex) when (ex.StatusCode != System.Net.HttpStatusCode.OK)
         {
             response = _clientPathStyle.ListBucketsAsync().GetAwaiter().GetResult();
         }

@@ -68,13 +68,13 @@ public class AzureFile : IAzureFile
 
         // epoch dest-info..
         AzureUtil.ParseKey(destFileName, out _, out string destContainer, out string destBlobName);
-        string destFilelAzure = AzureUtil.ToAzureFile(destBlobName);
+        string destFileAzure = AzureUtil.ToAzureFile(destBlobName);
         destContainer = string.IsNullOrEmpty(destContainer) ? _defaultContainer : destContainer;
 
         // run an async copy command on blobclients from the client..
         var connectionString = AzureUtil.BuildConnectionString(_credential, _configuration);
         var source = new BlobContainerClient(connectionString, sourceContainer).GetBlobClient(sourceFileAzure);
-        var dest = new BlobContainerClient(connectionString, destContainer).GetBlobClient(destFilelAzure);
+        var dest = new BlobContainerClient(connectionString, destContainer).GetBlobClient(destFileAzure);
         if (!overwrite && dest.Exists().Value)
             throw new IOException("The destination file already exists and overwrite is false.");
         // Only starts the copy on the service side and waits for that request to be accepted.
@@ -221,9 +221,9 @@ public class AzureFile : IAzureFile
         // epoch file info..
         AzureUtil.ParseKey(path, out _, out string container, out string blobName);
         string blobKey = AzureUtil.ToAzureFile(blobName);
-        string accountKey = AzureUtil.BuildConnectionString(_credential, _configuration);
+        string connectionString = AzureUtil.BuildConnectionString(_credential, _configuration);
         container = string.IsNullOrEmpty(container) ? _defaultContainer : container;
-        var blob = new BlobContainerClient(accountKey, container)
+        var blob = new BlobContainerClient(connectionString, container)
             .GetBlobClient(blobKey);
         // Nothing is sent at this point; the returned stream owns the blob client and does all
         // writing itself.
@@ -240,11 +240,11 @@ public class AzureFile : IAzureFile
         // epoch file info..
         AzureUtil.ParseKey(path, out _, out string container, out string blobName);
         string blobKey = AzureUtil.ToAzureFile(blobName);
-        string accountKey = AzureUtil.BuildConnectionString(_credential, _configuration);
+        string connectionString = AzureUtil.BuildConnectionString(_credential, _configuration);
         container = string.IsNullOrEmpty(container) ? _defaultContainer : container;
 
         // stream it..
-        var blob = new BlobContainerClient(accountKey, container)
+        var blob = new BlobContainerClient(connectionString, container)
             .GetBlobClient(blobKey);
         // Passing false means the read stream does not pin the blob version, so changes to the
         // blob while reading are not guarded against.
@@ -274,11 +274,11 @@ public class AzureFile : IAzureFile
         // of its own, so it is reported as not existing without calling the service.
         if (string.IsNullOrEmpty(blobKey)) // <= directory is a null blob in azure.
             return false;
-        string accountKey = AzureUtil.BuildConnectionString(_credential, _configuration);
+        string connectionString = AzureUtil.BuildConnectionString(_credential, _configuration);
         container = string.IsNullOrEmpty(container) ? _defaultContainer : container;
 
         // look..
-        var filtered = new BlobContainerClient(accountKey, container)
+        var filtered = new BlobContainerClient(connectionString, container)
             .GetBlobs(BlobTraits.None, BlobStates.None, blobKey); // <= prefix listing; exact name checked below.
         try
         {
@@ -314,11 +314,11 @@ public class AzureFile : IAzureFile
         // epoch file info..
         AzureUtil.ParseKey(path, out _, out string container, out string blobName);
         string blobKey = AzureUtil.ToAzureFile(blobName);
-        string accountKey = AzureUtil.BuildConnectionString(_credential, _configuration);
+        string connectionString = AzureUtil.BuildConnectionString(_credential, _configuration);
         container = string.IsNullOrEmpty(container) ? _defaultContainer : container;
 
         // look..
-        var blobClient = new BlobContainerClient(accountKey, container)
+        var blobClient = new BlobContainerClient(connectionString, container)
             .GetBlobClient(blobKey);
 
         // delete..
@@ -359,11 +359,11 @@ public class AzureFile : IAzureFile
         // epoch file info..
         AzureUtil.ParseKey(fileName, out _, out string container, out string blobName);
         string blobKey = AzureUtil.ToAzureFile(blobName);
-        string accountKey = AzureUtil.BuildConnectionString(_credential, _configuration);
+        string connectionString = AzureUtil.BuildConnectionString(_credential, _configuration);
         container = string.IsNullOrEmpty(container) ? _defaultContainer : container;
 
         // grab..
-        var blobClient = new BlobContainerClient(accountKey, container)
+        var blobClient = new BlobContainerClient(connectionString, container)
             .GetBlobClient(blobKey);
         // Throws if the blob does not exist, since properties are fetched straight from the
         // service.
@@ -393,11 +393,11 @@ public class AzureFile : IAzureFile
         // epoch file info..
         AzureUtil.ParseKey(path, out _, out string container, out string blobName);
         string blobKey = AzureUtil.ToAzureFile(blobName);
-        string accountKey = AzureUtil.BuildConnectionString(_credential, _configuration);
+        string connectionString = AzureUtil.BuildConnectionString(_credential, _configuration);
         container = string.IsNullOrEmpty(container) ? _defaultContainer : container;
 
         // grab..
-        var blobClient = new BlobContainerClient(accountKey, container)
+        var blobClient = new BlobContainerClient(connectionString, container)
             .GetBlobClient(blobKey);
 
         // read to memory..
@@ -462,11 +462,11 @@ public class AzureFile : IAzureFile
         // epoch file info..
         AzureUtil.ParseKey(path, out _, out string container, out string blobName);
         string blobKey = AzureUtil.ToAzureFile(blobName);
-        string accountKey = AzureUtil.BuildConnectionString(_credential, _configuration);
+        string connectionString = AzureUtil.BuildConnectionString(_credential, _configuration);
         container = string.IsNullOrEmpty(container) ? _defaultContainer : container;
 
         // grab..
-        var blobClient = new BlobContainerClient(accountKey, container)
+        var blobClient = new BlobContainerClient(connectionString, container)
             .GetBlobClient(blobKey);
 
         // read to memory..
@@ -536,11 +536,11 @@ public class AzureFile : IAzureFile
         // epoch file info..
         AzureUtil.ParseKey(path, out _, out string container, out string blobName);
         string blobKey = AzureUtil.ToAzureFile(blobName);
-        string accountKey = AzureUtil.BuildConnectionString(credential, configuration);
+        string connectionString = AzureUtil.BuildConnectionString(credential, configuration);
         container = string.IsNullOrEmpty(container) ? defaultContainer : container;
 
         // open the blobclient..
-        var blobClient = new BlobContainerClient(accountKey, container)
+        var blobClient = new BlobContainerClient(connectionString, container)
             .GetBlobClient(blobKey);
 
         // upload..

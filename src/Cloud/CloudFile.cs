@@ -232,13 +232,12 @@ namespace BrisaTec.Sys.Io.Cloud.Cloud
                     {
                         report.AppendLine($"   Iteration:{i} Time:{FormatTime(t.results[i])}");
                     }
-                    // This is the arithmetic mean of all runs, not a percentile. Size is in MB and
-                    // time in ms, so 8 MB averaging 2000 ms gives 8 / 2000 * 1000 = 4 MB/s, or 32
-                    // Mbps.
-                    var percentile99 = t.results.AsQueryable().Average();
-                    report.AppendLine($"   Average Duration :{FormatTime(percentile99)}");
-                    report.AppendLine($"   Average MB/s     :{(t.size / percentile99 * 1000).ToString("N4")}");
-                    report.AppendLine($"   Average Mbps     :{(t.size / percentile99 * 8 * 1000).ToString("N4")}");
+                    // The arithmetic mean of all runs. Size is in MB and time in ms, so 8 MB
+                    // averaging 2000 ms gives 8 / 2000 * 1000 = 4 MB/s, or 32 Mbps.
+                    var average = t.results.AsQueryable().Average();
+                    report.AppendLine($"   Average Duration :{FormatTime(average)}");
+                    report.AppendLine($"   Average MB/s     :{(t.size / average * 1000).ToString("N4")}");
+                    report.AppendLine($"   Average Mbps     :{(t.size / average * 8 * 1000).ToString("N4")}");
                 }
 
                 report.AppendLine($"Total:{FormatTime(stopwatchTotal.ElapsedMilliseconds)}");
@@ -342,10 +341,10 @@ namespace BrisaTec.Sys.Io.Cloud.Cloud
                     {
                         report.AppendLine($"   Iteration:{i} Time:{FormatTime(t.results[i])}");
                     }
-                    var percentile99 = t.results.AsQueryable().Average();
-                    report.AppendLine($"   Average Duration :{FormatTime(percentile99)}");
-                    report.AppendLine($"   Average MB/s     :{(t.size / percentile99 * 1000).ToString("N4")}");
-                    report.AppendLine($"   Average Mbps     :{(t.size / percentile99 * 8 * 1000).ToString("N4")}");
+                    var average = t.results.AsQueryable().Average();
+                    report.AppendLine($"   Average Duration :{FormatTime(average)}");
+                    report.AppendLine($"   Average MB/s     :{(t.size / average * 1000).ToString("N4")}");
+                    report.AppendLine($"   Average Mbps     :{(t.size / average * 8 * 1000).ToString("N4")}");
                 }
 
                 report.AppendLine($"Total:{FormatTime(stopwatchTotal.ElapsedMilliseconds)}");

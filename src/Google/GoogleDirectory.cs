@@ -58,7 +58,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
             {
                 GoogleUtil.Log(_log, "GoogleDirectory.CreateDirectory", false, path);
 
-                GoogleUtil.ParseKey(path, out string remainder, out string bucketOrig, out string googlePathOrig);
+                GoogleUtil.ParseKey(path, out _, out string bucketOrig, out string googlePathOrig);
                 string googlePath = GoogleUtil.ToGooglePath(googlePathOrig);
                 string bucket = string.IsNullOrEmpty(bucketOrig) ? _defaultBucket : bucketOrig;
 
@@ -96,7 +96,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
                 GoogleUtil.Log(_log, "GoogleDirectory.Delete", false, path, recursive);
 
                 // pull down bucket, if any
-                GoogleUtil.ParseKey(path, out string remainder, out bucket, out string googlePathOrig);
+                GoogleUtil.ParseKey(path, out _, out bucket, out string googlePathOrig);
                 string googlePath = GoogleUtil.ToGooglePath(googlePathOrig);
 
                 bucket = string.IsNullOrEmpty(bucket) ? _defaultBucket : bucket;
@@ -140,7 +140,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
 
                 GoogleUtil.Log(_log, "GoogleDirectory.Exists", true, path);
 
-                GoogleUtil.ParseKey(path, out string remainder, out string bucket, out string googlePathOrig);
+                GoogleUtil.ParseKey(path, out _, out string bucket, out string googlePathOrig);
                 string googlePath = GoogleUtil.ToGooglePath(googlePathOrig);
                 bucket = string.IsNullOrEmpty(bucket) ? _defaultBucket : bucket;
 
@@ -158,9 +158,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
                     throw;
                 }
 
-                List<global::Google.Apis.Storage.v1.Data.Object> olist = objects.ToList();
-
-                return string.IsNullOrEmpty(googlePath) || olist.Count > 0;
+                return string.IsNullOrEmpty(googlePath) || objects.ToList().Count > 0;
             }
             catch (Exception e)
             {

@@ -73,7 +73,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
             {
                 GoogleUtil.Log(_log, "GoogleFile.Copy", request: true, sourceFileName, destFileName, overwrite);
 
-                GoogleUtil.ParseKey(sourceFileName, out var sourceSid, out var sourceBucket,
+                GoogleUtil.ParseKey(sourceFileName, out _, out var sourceBucket,
                     out var extractSourceKey);
 
                 var sourceKey = GoogleUtil.ToGoogleFile(extractSourceKey);
@@ -134,7 +134,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
             {
                 GoogleUtil.Log(_log, "GoogleFile.Upload", request: false, sourceFileName, destFileName, overwrite);
 
-                GoogleUtil.ParseKey(destFileName, out var destinationSid, out var destinationBucket,
+                GoogleUtil.ParseKey(destFileName, out _, out var destinationBucket,
                     out var extractDestinationKey);
 
                 var destinationKey = GoogleUtil.ToGoogleFile(extractDestinationKey);
@@ -175,7 +175,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
             {
                 GoogleUtil.Log(_log, "GoogleFile.CreateWriteFileStream", request: false, path);
 
-                GoogleUtil.ParseKey(path, out var sid, out var bucket, out var extractKey);
+                GoogleUtil.ParseKey(path, out _, out var bucket, out var extractKey);
 
                 var key = GoogleUtil.ToGoogleFile(extractKey);
 
@@ -290,7 +290,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
             {
                 GoogleUtil.Log(_log, "GoogleFile.Delete", request: false, path);
 
-                GoogleUtil.ParseKey(path, out var sid, out var bucket, out var extractKey);
+                GoogleUtil.ParseKey(path, out _, out var bucket, out var extractKey);
 
                 var key = GoogleUtil.ToGoogleFile(extractKey);
 
@@ -455,8 +455,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
                     // overrides the encoding argument.
                     using (var reader = new StreamReader(stream, encoding))
                     {
-                        var s = reader.ReadToEnd();
-                        return s;
+                        return reader.ReadToEnd();
                     }
                 }
             }
@@ -478,7 +477,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
             {
                 GoogleUtil.Log(_log, "GoogleFile.WriteAllText", request: false, path, "bytes");
 
-                GoogleUtil.ParseKey(path, out var sid, out var bucket, out var extractKey);
+                GoogleUtil.ParseKey(path, out _, out var bucket, out var extractKey);
 
                 var key = GoogleUtil.ToGoogleFile(extractKey);
 
@@ -529,7 +528,7 @@ namespace BrisaTec.Sys.Io.Cloud.Google
             {
                 GoogleUtil.Log(_log, "GoogleFile.WriteAllText", request: false, path, "contents", encoding);
 
-                GoogleUtil.ParseKey(path, out var sid, out var bucket, out var extractKey);
+                GoogleUtil.ParseKey(path, out _, out var bucket, out var extractKey);
 
                 var key = GoogleUtil.ToGoogleFile(extractKey);
 

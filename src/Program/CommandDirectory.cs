@@ -67,7 +67,7 @@ internal class CommandDirectory
         Credential.Assign(path, arguments, _cloudFileSystem);
 
 
-        long result = 0;
+        int result = 0;
 
         bool boolResult;
         FsDirectoryInfo fsDirectoryInfoResult;
@@ -126,8 +126,7 @@ internal class CommandDirectory
                 throw new ArgumentException($"unrecognized subcommand:{arguments.Subcommand}");
         }
 
-        // Only Exists sets a nonzero result, so this cast can never overflow.
-        return (int)result;
+        return result;
     }
 
     /// <summary>

@@ -99,7 +99,7 @@ internal class CommandFile
         Credential.Assign(path, arguments, _cloudFileSystem);
 
 
-        long result = 0;
+        int result = 0;
 
         bool boolResult;
         switch (arguments.Subcommand)
@@ -184,7 +184,7 @@ internal class CommandFile
                 throw new ArgumentException($"unrecognized subcommand:{arguments.Subcommand}");
         }
 
-        return (int)result;
+        return result;
     }
 
     private bool ValidateArg(string value, string name)

@@ -10,7 +10,7 @@ namespace BrisaTec.Sys.Io.Cloud.Program;
 /// </summary>
 internal static class Credential
 {
-    public static void Assign(string path, Arguments arguments, Cloud.ICloudFileSystem variableFileSystem)
+    public static void Assign(string path, Arguments arguments, Cloud.ICloudFileSystem cloudFileSystem)
     {
         // s3
 
@@ -45,7 +45,7 @@ internal static class Credential
                 SecretKey = arguments.S3SecretKey
             };
 
-            variableFileSystem.S3FileSystem.Credentials(credential, configuration);
+            cloudFileSystem.S3FileSystem.Credentials(credential, configuration);
         }
         // azure
 
@@ -96,7 +96,7 @@ internal static class Credential
             {
                 azureConfiguration.EndpointSuffix = arguments.AzEndpointSuffix;
             }
-            variableFileSystem.AzureFileSystem.Credentials(azureCredential, azureConfiguration);
+            cloudFileSystem.AzureFileSystem.Credentials(azureCredential, azureConfiguration);
         }
         // google
         else if (GoogleUtil.IsGoogle(path))
@@ -119,7 +119,7 @@ internal static class Credential
             {
                 CredentialsJson = credentialsJson
             };
-            variableFileSystem.GoogleFileSystem.Credentials(credential, null);
+            cloudFileSystem.GoogleFileSystem.Credentials(credential, null);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace BrisaTec.Sys.Io.Cloud.Program
 
         public static int RunCommand(Arguments arguments)
         {
-            long retCode = 0;
+            int retCode = 0;
 
             switch(arguments.Command)
             {
@@ -59,7 +59,7 @@ namespace BrisaTec.Sys.Io.Cloud.Program
                     throw new ArgumentException($"unrecognized command:{arguments.Command}");
             }
 
-            return (int)retCode;
+            return retCode;
         }
 
         private static string GetVersion()

@@ -20,9 +20,9 @@ namespace BrisaTec.Sys.Io.Cloud.Win
                 System.IO.Directory.CreateDirectory(dirPath.ReplaceFirstOccurrence(sourcePath, destPath));
             }
 
-            foreach (var newPath in System.IO.Directory.GetFiles(sourcePath, "*", SearchOption.AllDirectories))
+            foreach (var sourceFileName in System.IO.Directory.GetFiles(sourcePath, "*", SearchOption.AllDirectories))
             {
-                var file = newPath.ReplaceFirstOccurrence(sourcePath, destPath);
+                var file = sourceFileName.ReplaceFirstOccurrence(sourcePath, destPath);
                 var directoryOfFile = System.IO.Directory.GetParent(file).FullName;
 
                 if (!System.IO.Directory.Exists(directoryOfFile))
@@ -31,7 +31,7 @@ namespace BrisaTec.Sys.Io.Cloud.Win
                 }
 
                 // Existing destination files are always overwritten.
-                File.Copy(newPath, file, true);
+                File.Copy(sourceFileName, file, true);
             }
         }
 
