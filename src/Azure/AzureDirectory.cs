@@ -88,11 +88,12 @@ public class AzureDirectory : IAzureDirectory
         AzureUtil.Log(_log, "AzureDirectory.Delete", false, path, recursive);
         AzureUtil.LogCreds(_log, _credential, _configuration);
 
-        if (!recursive && (GetDirectories(path).Length > 0 || GetFiles(path).Length > 0))
+        string folder = ToFolder(path, out var container);
+        var blobs = container.GetBlobs(prefix: folder).ToList();
+        if (!recursive && blobs.Any(x => x.Name != folder))
             return;
 
-        string folder = ToFolder(path, out var container);
-        foreach (var blob in container.GetBlobs(prefix: folder).ToList())
+        foreach (var blob in blobs)
             container.DeleteBlob(blob.Name);
     }
 
