@@ -22,22 +22,23 @@ public class LibraryTests
     public void FixedCloudFileSystemUsesTheStoreWithARealCredential()
     {
         var key = Guid.NewGuid().ToString("N") + "/a.txt";
-        var s3 = new FixedCloudFileSystem(FileSystemFactory.Win(), FileSystemFactory.S3(Credential, Configuration),
-            FileSystemFactory.Azure(new NullAzureCredential(), new AzureConfiguration()),
-            FileSystemFactory.Google(new NullGoogleCredential(), new GoogleConfiguration()),
-            Credential, new NullAzureCredential(), new NullGoogleCredential());
+        var s3 = Fixed(Credential);
 
         s3.File.WriteAllText("S3://test-bucket/" + key, "fixed");
         Assert.Equal("fixed", FileSystemFactory.S3(Credential, Configuration).File.ReadAllText("S3://test-bucket/" + key));
 
         using var cli = new Cli();
-        var local = new FixedCloudFileSystem(FileSystemFactory.Win(), FileSystemFactory.S3(Credential, Configuration),
-            FileSystemFactory.Azure(new NullAzureCredential(), new AzureConfiguration()),
-            FileSystemFactory.Google(new NullGoogleCredential(), new GoogleConfiguration()),
-            new NullS3Credential(), new NullAzureCredential(), new NullGoogleCredential());
+        var local = Fixed(new NullS3Credential());
         local.File.WriteAllText(cli.Local("a.txt"), "local");
         Assert.Equal("local", File.ReadAllText(cli.Local("a.txt")));
     }
+
+    /// <summary>S3 with the given credential; no Azure or Google credential.</summary>
+    private static FixedCloudFileSystem Fixed(S3Credential s3Credential) =>
+        new(FileSystemFactory.Win(), FileSystemFactory.S3(Credential, Configuration),
+            FileSystemFactory.Azure(new NullAzureCredential(), new AzureConfiguration()),
+            FileSystemFactory.Google(new NullGoogleCredential(), new GoogleConfiguration()),
+            s3Credential, new NullAzureCredential(), new NullGoogleCredential());
 
     [Fact]
     public void AmazonS3ClientProviderHandsOutWorkingClients()
