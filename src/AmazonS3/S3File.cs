@@ -270,7 +270,7 @@ namespace BrisaTec.Sys.Io.Cloud.AmazonS3
 
             // Each call creates a new temp file. The caller must dispose the stream, or the object
             // is never written and the temp file is left behind.
-            return new S3MemoryStream(Path.GetTempFileName(), writeBucket, writeKey ,_client, _clientPathStyle);
+            return new S3WriteStream(Path.GetTempFileName(), writeBucket, writeKey ,_client, _clientPathStyle);
         }
 
         public virtual Stream OpenReadFileStream(string path)
@@ -710,7 +710,7 @@ namespace BrisaTec.Sys.Io.Cloud.AmazonS3
 
     #region S3 Stream
 
-    internal class S3MemoryStream : FileStream
+    internal class S3WriteStream : FileStream
     {
 
         #region Member Variables
@@ -731,7 +731,7 @@ namespace BrisaTec.Sys.Io.Cloud.AmazonS3
         /// content can be rewound and uploaded as one PutObject when the stream is disposed. Until
         /// then nothing exists in S3.
         /// </summary>
-        public S3MemoryStream(string path, string bucket, string key, IAmazonS3 client, IAmazonS3 clientPathStyle) : base(path, FileMode.Create, FileAccess.ReadWrite)
+        public S3WriteStream(string path, string bucket, string key, IAmazonS3 client, IAmazonS3 clientPathStyle) : base(path, FileMode.Create, FileAccess.ReadWrite)
         {
             _bucket = bucket;
             _key = key;

@@ -16,11 +16,11 @@ namespace BrisaTec.Sys.Io.Cloud.Google
         /// <returns></returns>
         public string GetDirectoryName(string path)
         {
-            GoogleUtil.ParseKey(path, out var sid, out var bucket, out var extractKey);
+            GoogleUtil.ParseKey(path, out var prefix, out var bucket, out var extractKey);
 
-            // A path with neither sid nor bucket is treated as a local path and handled by
+            // A path with neither prefix nor bucket is treated as a local path and handled by
             // System.IO.Path.
-            if (string.IsNullOrEmpty(sid) && string.IsNullOrEmpty(bucket))
+            if (string.IsNullOrEmpty(prefix) && string.IsNullOrEmpty(bucket))
             {
                 return Path.GetDirectoryName(path);
             }
@@ -39,9 +39,9 @@ namespace BrisaTec.Sys.Io.Cloud.Google
         /// <returns></returns>
         public string GetFileName(string path)
         {
-            GoogleUtil.ParseKey(path, out var sid, out var bucket, out var extractKey);
+            GoogleUtil.ParseKey(path, out var prefix, out var bucket, out var extractKey);
 
-            if (string.IsNullOrEmpty(sid) && string.IsNullOrEmpty(bucket))
+            if (string.IsNullOrEmpty(prefix) && string.IsNullOrEmpty(bucket))
             {
                 return Path.GetFileName(path);
             }
@@ -59,12 +59,12 @@ namespace BrisaTec.Sys.Io.Cloud.Google
         /// <returns></returns>
         public string Combine(string path1, string path2)
         {
-            GoogleUtil.ParseKey(path1, out var sid1, out var bucket, out var extractKey1);
+            GoogleUtil.ParseKey(path1, out var prefix, out var bucket, out var extractKey1);
             // Only path1 decides the bucket. A bucket in path2 is dropped and only its key part is
             // appended.
-            GoogleUtil.ParseKey(path2, out var sid2, out _, out var extractKey2);
+            GoogleUtil.ParseKey(path2, out _, out _, out var extractKey2);
 
-            if (string.IsNullOrEmpty(sid1) && string.IsNullOrEmpty(bucket))
+            if (string.IsNullOrEmpty(prefix) && string.IsNullOrEmpty(bucket))
             {
                 return Path.Combine(path1, path2);
             }
